@@ -1,0 +1,28 @@
+using UnityEngine;
+
+/// <summary>
+/// Alpha drops linearly from 1 at contact to 0 at the given distance, and goes negative past it; a
+/// distance of 0 divides by zero.
+/// </summary>
+public class ProximityShow : MonoBehaviour
+{
+    [SerializeField] float distance;
+    SpriteRenderer renderer;
+    Launcher launcher;
+    Collider2D collider;
+
+    // Start is called before the first frame update
+    void Start()
+    {
+        renderer = GetComponent<SpriteRenderer>();
+        launcher = FindObjectOfType<Launcher>();
+        collider = GetComponent<Collider2D>();
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        float distance = Vector2.Distance(launcher.transform.position, collider.ClosestPoint(launcher.transform.position));
+        renderer.color = new Color(1, 1, 1, ((-distance + this.distance) / this.distance));
+    }
+}
