@@ -24,12 +24,12 @@ namespace UnityEngine
         public bool Contains(Vector3 point) => point.x >= min.x && point.x <= max.x && point.y >= min.y && point.y <= max.y;
     }
 
-    public class Collider2D : Behaviour
+    public abstract class Collider2D : Behaviour
     {
         public bool isTrigger;
         internal HashSet<Collider2D> touching = new HashSet<Collider2D>();
 
-        public virtual Bounds bounds => new Bounds { min = transform.position, max = transform.position };
+        public abstract Bounds bounds { get; }
 
         public Vector2 ClosestPoint(Vector2 position) => new Vector2(
             Math.Clamp(position.x, bounds.min.x, bounds.max.x), Math.Clamp(position.y, bounds.min.y, bounds.max.y));
