@@ -136,8 +136,11 @@ namespace UnityEngine
                     body.velocity = Vector2.zero;
                     body.angularVelocity = 0;
                 }
-                body.transform.position += (Vector3)(deltaTime * body.velocity);
-                body.transform.eulerAngles += new Vector3(0, 0, body.angularVelocity * deltaTime);
+                else if (body.velocity != Vector2.zero || body.angularVelocity != 0)
+                {
+                    body.transform.position += (Vector3)(deltaTime * body.velocity);
+                    body.transform.eulerAngles += new Vector3(0, 0, body.angularVelocity * deltaTime);
+                }
             }
 
             foreach (HingeJoint2D hinge in Object.FindObjectsOfType<HingeJoint2D>().Where(h => h.enabled && h.useMotor))
