@@ -92,13 +92,13 @@ public class Launcher : MonoBehaviour
         CheckPlayerIsInCamera();
         BreakGrab();
 
-        // A grabbing hand turns off its own collider each frame; Control may have set it earlier
-        // in the same frame, and this later write wins.
+        // A grabbing hand turns off its own collider each frame; while folding, Control's setting
+        // from earlier in the same frame stays.
         if (hand.grabbing)
         {
             hand.collider.enabled = false;
         }
-        else
+        else if (!folding)
         {
             hand.collider.enabled = true;
         }
@@ -107,7 +107,7 @@ public class Launcher : MonoBehaviour
         {
             hand1.collider.enabled = false;
         }
-        else
+        else if (!folding)
         {
             hand1.collider.enabled = true;
         }
@@ -260,7 +260,7 @@ public class Launcher : MonoBehaviour
                 leftArmJoint.useMotor = true;
                 Debug.Log("(fold) UnFolding");
 
-                if (rightArmJoint.referenceAngle > rightReturnAngle)
+                if (rightArmJoint.jointAngle > rightReturnAngle)
                 {
                     folding = false;
                 }

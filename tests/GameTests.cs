@@ -75,8 +75,10 @@ public class GameTests : IDisposable
         Host.Play("0.6 Fold");
         Assert.True(Host.launcher.folding);
         Assert.Equal(150, leftArm.jointAngle);
+        Assert.False(LeftHand.collider.enabled || RightHand.collider.enabled);
         Host.Play("0.3");
         Assert.False(Host.launcher.folding);
+        Assert.True(LeftHand.collider.enabled && RightHand.collider.enabled);
         Assert.False(leftArm.useMotor);
         Assert.InRange(leftArm.jointAngle, -20, 0);
     }

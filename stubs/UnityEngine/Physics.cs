@@ -79,7 +79,6 @@ namespace UnityEngine
         public JointMotor2D motor;
         public bool useMotor;
         public float jointAngle;
-        public float referenceAngle;
     }
 
     public struct RaycastHit2D
