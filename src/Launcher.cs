@@ -198,23 +198,23 @@ public class Launcher : MonoBehaviour
         {
             folding = true;
 
-            JointAngleLimits2D leftLimits = rightArmJoint.limits;
-            leftLimits.min = rightArmFoldMinAngle;
-            leftLimits.max = rightArmFoldMaxAngle;
-            rightArmJoint.limits = leftLimits;
-            JointMotor2D leftMotor = rightArmJoint.motor;
-            leftMotor.motorSpeed = rightMotorSpeed;
-            rightArmJoint.motor = leftMotor;
+            JointAngleLimits2D rightLimits = rightArmJoint.limits;
+            rightLimits.min = rightArmFoldMinAngle;
+            rightLimits.max = rightArmFoldMaxAngle;
+            rightArmJoint.limits = rightLimits;
+            JointMotor2D rightMotor = rightArmJoint.motor;
+            rightMotor.motorSpeed = rightMotorSpeed;
+            rightArmJoint.motor = rightMotor;
             rightArmJoint.useMotor = true;
             
 
-            JointAngleLimits2D rightLimits = leftArmJoint.limits;
-            rightLimits.min = leftArmFoldMinAngle;
-            rightLimits.max = leftArmFoldMaxAngle;
-            leftArmJoint.limits = rightLimits;
-            JointMotor2D rightMotor = leftArmJoint.motor;
-            rightMotor.motorSpeed = leftMotorSpeed;
-            leftArmJoint.motor = rightMotor;
+            JointAngleLimits2D leftLimits = leftArmJoint.limits;
+            leftLimits.min = leftArmFoldMinAngle;
+            leftLimits.max = leftArmFoldMaxAngle;
+            leftArmJoint.limits = leftLimits;
+            JointMotor2D leftMotor = leftArmJoint.motor;
+            leftMotor.motorSpeed = leftMotorSpeed;
+            leftArmJoint.motor = leftMotor;
             leftArmJoint.useMotor = true;
 
             hand.collider.enabled = false;
@@ -225,15 +225,15 @@ public class Launcher : MonoBehaviour
         {
             // Once Fold is released the normal arm limits come back, and the motors run in reverse
             // until the return angle is passed, which clears folding.
-            JointAngleLimits2D leftLimits = rightArmJoint.limits;
-            leftLimits.min = armMinAngle;
-            leftLimits.max = armMaxAngle;
-            rightArmJoint.limits = leftLimits;
-            JointMotor2D leftMotor = rightArmJoint.motor;
+            JointAngleLimits2D rightLimits = rightArmJoint.limits;
+            rightLimits.min = armMinAngle;
+            rightLimits.max = armMaxAngle;
+            rightArmJoint.limits = rightLimits;
+            JointMotor2D rightMotor = rightArmJoint.motor;
             if (folding)
             {
-                leftMotor.motorSpeed = -rightMotorSpeed;
-                rightArmJoint.motor = leftMotor;
+                rightMotor.motorSpeed = -rightMotorSpeed;
+                rightArmJoint.motor = rightMotor;
                 rightArmJoint.useMotor = true;
 
                 if (leftArmJoint.jointAngle < leftReturnAngle)
@@ -243,20 +243,20 @@ public class Launcher : MonoBehaviour
             }
             else
             {
-                leftMotor.motorSpeed = 0;
-                rightArmJoint.motor = leftMotor;
+                rightMotor.motorSpeed = 0;
+                rightArmJoint.motor = rightMotor;
                 rightArmJoint.useMotor = false;
             }
 
-            JointAngleLimits2D rightLimits = leftArmJoint.limits;
-            rightLimits.min = armMinAngle;
-            rightLimits.max = armMaxAngle;
-            leftArmJoint.limits = rightLimits;
-            JointMotor2D rightMotor = leftArmJoint.motor;
+            JointAngleLimits2D leftLimits = leftArmJoint.limits;
+            leftLimits.min = armMinAngle;
+            leftLimits.max = armMaxAngle;
+            leftArmJoint.limits = leftLimits;
+            JointMotor2D leftMotor = leftArmJoint.motor;
             if (folding)
             {
-                rightMotor.motorSpeed = -leftMotorSpeed;
-                leftArmJoint.motor = rightMotor;
+                leftMotor.motorSpeed = -leftMotorSpeed;
+                leftArmJoint.motor = leftMotor;
                 leftArmJoint.useMotor = true;
                 Debug.Log("(fold) UnFolding");
 
@@ -267,8 +267,8 @@ public class Launcher : MonoBehaviour
             }
             else
             {
-                rightMotor.motorSpeed = 0;
-                leftArmJoint.motor = rightMotor;
+                leftMotor.motorSpeed = 0;
+                leftArmJoint.motor = leftMotor;
                 leftArmJoint.useMotor = false;
             }
 
