@@ -545,15 +545,13 @@ public class Launcher : MonoBehaviour
         if (hand.grabbing && hand1.grabbing)
         {
             hand.grabRadius = latchedGrabRadius;
-            Rigidbody2D body1 = hand.collidingWall;
-            hand.grabFixedJoint.connectedBody = body1;
+            hand.grabFixedJoint.connectedBody = hand.collidingWall;
             // Each fixed joint reuses the anchor that the spring grab already found, so the hand
             // stays where it caught the wall.
             hand.grabFixedJoint.connectedAnchor = hand.grabJoint.connectedAnchor;
 
             hand1.grabRadius = latchedGrabRadius;
-            Rigidbody2D body2 = hand1.collidingWall;
-            hand1.grabFixedJoint.connectedBody = body2;
+            hand1.grabFixedJoint.connectedBody = hand1.collidingWall;
             hand1.grabFixedJoint.connectedAnchor = hand1.grabJoint.connectedAnchor;
 
             hand.grabFixedJoint.enabled = true;
@@ -592,7 +590,7 @@ public class Launcher : MonoBehaviour
             Debug.Log("Ver very special spot on wall is " + wall.transform.InverseTransformPoint(wallBounds.ClosestPoint(grabber.hand.transform.position)));
             // The anchor is stored in the wall's local space, so it follows the wall if the wall
             // moves.
-            grabber.grabJoint.connectedAnchor = (Vector2)wall.transform.InverseTransformPoint(wallBounds.ClosestPoint(grabber.hand.transform.position));
+            grabber.grabJoint.connectedAnchor = wall.transform.InverseTransformPoint(wallBounds.ClosestPoint(grabber.hand.transform.position));
             
             grabber.grabJoint.enabled = true;
 
