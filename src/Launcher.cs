@@ -566,11 +566,11 @@ public class Launcher : MonoBehaviour
             // attached the whole time.
             hand.grabJoint.enabled = false;
             hand.grabJoint.connectedBody = null;
-            hand.grabJoint.connectedAnchor = new Vector2(0, 0);
+            hand.grabJoint.connectedAnchor = Vector2.zero;
 
             hand1.grabJoint.enabled = false;
             hand1.grabJoint.connectedBody = null;
-            hand1.grabJoint.connectedAnchor = new Vector2(0, 0);
+            hand1.grabJoint.connectedAnchor = Vector2.zero;
 
             Debug.Log("(grab) Latching");
         }
@@ -630,11 +630,11 @@ public class Launcher : MonoBehaviour
         {
             g.grabJoint.enabled = false;
             g.grabJoint.connectedBody = null;
-            g.grabJoint.connectedAnchor = new Vector2(0, 0);
+            g.grabJoint.connectedAnchor = Vector2.zero;
 
             g.grabFixedJoint.enabled = false;
             g.grabFixedJoint.connectedBody = null;
-            g.grabFixedJoint.connectedAnchor = new Vector2(0, 0);
+            g.grabFixedJoint.connectedAnchor = Vector2.zero;
 
             g.grabbing = false;
             g.grabRadius = g.originalGrabRadius;
@@ -654,11 +654,11 @@ public class Launcher : MonoBehaviour
 
         h.grabJoint.enabled = false;
         h.grabJoint.connectedBody = null;
-        h.grabJoint.connectedAnchor = new Vector2(0, 0);
+        h.grabJoint.connectedAnchor = Vector2.zero;
 
         h.grabFixedJoint.enabled = false;
         h.grabFixedJoint.connectedBody = null;
-        h.grabFixedJoint.connectedAnchor = new Vector2(0, 0);
+        h.grabFixedJoint.connectedAnchor = Vector2.zero;
 
         h.grabbing = false;
         h.grabRadius = h.originalGrabRadius;
