@@ -678,7 +678,7 @@ public class Launcher : MonoBehaviour
 
         yield return new WaitForSeconds(1);
 
-        if (!latching || !grabbing || (!hand.grabbing && !hand1.grabbing || !hand.grabbing && !hand1.grabbing))
+        if (!latching || !grabbing || !hand.grabbing && !hand1.grabbing)
         {
             spriteRenderer.color = Color.gray;
 
